@@ -1,5 +1,4 @@
 using System;
-using CommunityServer.Components;
 
 namespace Valbeto.Registration
 {
