@@ -31,7 +31,7 @@ namespace Valbeto.Registration.Products
         {
             // Edition is excluded from merging, so a merged licence never takes its edition from
             // the licence it is merged with.
-            valuesToNotMerge.Add("Edition");
+            valuesToNotMerge.Add(PropertyKeys.Edition);
         }
 		#endregion
 
@@ -45,7 +45,7 @@ namespace Valbeto.Registration.Products
 		{
 			CommunityServer newLicense = new CommunityServer();
 
-			newLicense.LicenseType = "Community Server 2008";
+			newLicense.LicenseType = "CommunityServer";
             newLicense.ProductName = "Community Server 2008";
 			newLicense.Edition = EditionType.Express;
 			newLicense.NumberOfDomains = 1;

@@ -19,7 +19,7 @@ namespace Valbeto.Registration.Products
 		{
 			SecurityModules newLicense = new SecurityModules();
 
-			newLicense.LicenseType = "Security Modules";
+			newLicense.LicenseType = "SecurityModules";
 			// A base licence enables no modules, so its description is "none".
 			newLicense.ModuleTypes = 0;
 			return newLicense;
