@@ -157,7 +157,7 @@ namespace Valbeto.Registration
                     case "generated":
                         // The text must match the fourteen-character pattern exactly, with no
                         // separators, or ParseExact throws.
-                        collection.generatedDate = DateTime.ParseExact(licenseInformationNode.InnerText, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                        collection.generatedDate = DateTime.ParseExact(licenseInformationNode.InnerText, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                         break;
                     case "licensedata":
                         foreach (XmlNode licenseNode in licenseInformationNode.ChildNodes)

@@ -307,15 +307,15 @@ namespace Valbeto.Registration
 		}
 
 		/// <summary>
-		/// A component of -1 means no limit. Each component is checked on its own, so a license
-		/// with max 2.0 rejects product 1.5 because 5 &gt; 0.
+		/// A component of -1 means no limit. The versions compare as versions: the minor counts
+		/// only where the majors are equal, the revision only where both are equal.
 		/// </summary>
 		internal static bool IsVersionCompatible(License license, Version productVersion)
 		{
-			if (license.MaxMajorVersion != -1 && license.MaxMajorVersion < productVersion.Major)
-				return false;
-			if (license.MaxMinorVersion != -1 && license.MaxMinorVersion < productVersion.Minor)
-				return false;
+			if (license.MaxMajorVersion != -1 && license.MaxMajorVersion != productVersion.Major)
+				return license.MaxMajorVersion > productVersion.Major;
+			if (license.MaxMinorVersion != -1 && license.MaxMinorVersion != productVersion.Minor)
+				return license.MaxMinorVersion > productVersion.Minor;
 			if (license.MaxRevisionVersion != -1 && license.MaxRevisionVersion < productVersion.Revision)
 				return false;
 			return true;

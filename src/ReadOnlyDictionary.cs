@@ -81,13 +81,11 @@ namespace Valbeto.Registration
 		}
 
 		/// <summary>
-		/// Throws a NotSupportedException exception message
+		/// Copies the items into the array, which changes nothing here
 		/// </summary>
 		public void CopyTo(KeyValuePair<K, V1>[] array, int arrayIndex)
 		{
-			// CopyTo throws as well, even though it does not modify anything, so code that copies
-			// through ICollection fails.
-			throw new NotSupportedException(StringDecoder.Decode("ᒽᓑᓒᓜᒉᓍᓒᓌᓝᓒᓘᓗᓊᓛᓢᒉᓒᓜᒉᓛᓎᓊᓍᒖᓘᓗᓕᓢ"));
+			this.innerDictionary.CopyTo(array, arrayIndex);
 		}
 
 		/// <summary>
