@@ -143,10 +143,6 @@ namespace Valbeto.Registration
 		{
 			if (first is int && second is int)
 				return (int)first + (int)second;
-			if (first is long && second is long)
-				return (long)first + (long)second;
-			if (first is double && second is double)
-				return (double)first + (double)second;
 			if (first is bool && second is bool)
 				return (bool)first | (bool)second;
 			if (first is byte && second is byte)
