@@ -9,23 +9,23 @@ namespace Valbeto.Registration
 	/// Implemementation of an IDictionary that only allows for read data
 	/// </summary>
 	/// <typeparam name="K">The key type</typeparam>
-	/// <typeparam name="V1">The value type</typeparam>
-	public sealed class ReadOnlyDictionary<K, V1>: IDictionary<K, V1>
+	/// <typeparam name="V">The value type</typeparam>
+	public sealed class ReadOnlyDictionary<K, V>: IDictionary<K, V>
 	{
-		#region -= IDictionary<K, V1> Implemenation =-
+		#region -= IDictionary<K, V> Implemenation =-
 
 		/// <summary>
 		/// Specialty constructor
 		/// </summary>
 		public ReadOnlyDictionary()
 		{
-			this.innerDictionary = new Dictionary<K, V1>();
+			this.innerDictionary = new Dictionary<K, V>();
 		}
 
 		/// <summary>
 		/// New specialty constructor
 		/// </summary>
-		public ReadOnlyDictionary(IDictionary<K, V1> dictionary)
+		public ReadOnlyDictionary(IDictionary<K, V> dictionary)
 		{
 			// Keeps a reference to the given dictionary without copying it, so the caller can
 			// still change the contents.
@@ -43,7 +43,7 @@ namespace Valbeto.Registration
 		/// <summary>
 		/// Throws a NotSupportedException exception message
 		/// </summary>
-		public void Add(K key, V1 value)
+		public void Add(K key, V value)
 		{
 			throw new NotSupportedException(StringDecoder.Decode("ᒽᓑᓒᓜᒉᓍᓒᓌᓝᓒᓘᓗᓊᓛᓢᒉᓒᓜᒉᓛᓎᓊᓍᒖᓘᓗᓕᓢ"));
 		}
@@ -51,7 +51,7 @@ namespace Valbeto.Registration
 		/// <summary>
 		/// Throws a NotSupportedException exception message
 		/// </summary>
-		public void Add(KeyValuePair<K, V1> item)
+		public void Add(KeyValuePair<K, V> item)
 		{
 			throw new NotSupportedException(StringDecoder.Decode("ᒽᓑᓒᓜᒉᓍᓒᓌᓝᓒᓘᓗᓊᓛᓢᒉᓒᓜᒉᓛᓎᓊᓍᒖᓘᓗᓕᓢ"));
 		}
@@ -67,7 +67,7 @@ namespace Valbeto.Registration
 		/// <summary>
 		/// Throws a NotSupportedException exception message
 		/// </summary>
-		public bool Remove(KeyValuePair<K, V1> item)
+		public bool Remove(KeyValuePair<K, V> item)
 		{
 			throw new NotSupportedException(StringDecoder.Decode("ᒽᓑᓒᓜᒉᓍᓒᓌᓝᓒᓘᓗᓊᓛᓢᒉᓒᓜᒉᓛᓎᓊᓍᒖᓘᓗᓕᓢ"));
 		}
@@ -83,7 +83,7 @@ namespace Valbeto.Registration
 		/// <summary>
 		/// Copies the items into the array, which changes nothing here
 		/// </summary>
-		public void CopyTo(KeyValuePair<K, V1>[] array, int arrayIndex)
+		public void CopyTo(KeyValuePair<K, V>[] array, int arrayIndex)
 		{
 			this.innerDictionary.CopyTo(array, arrayIndex);
 		}
@@ -91,7 +91,7 @@ namespace Valbeto.Registration
 		/// <summary>
 		/// Safe method for getting the value of the specified item
 		/// </summary>
-		public bool TryGetValue(K key, out V1 value)
+		public bool TryGetValue(K key, out V value)
 		{
 			// Returns false and the default value for a missing key, while the indexer throws
 			// instead.
@@ -101,7 +101,7 @@ namespace Valbeto.Registration
 		/// <summary>
 		/// Retrieve a value from this dictionary
 		/// </summary>
-		public V1 this[K key]
+		public V this[K key]
 		{
 			// Throws KeyNotFoundException for an unknown key.
 			get { return this.innerDictionary[key]; }
@@ -121,18 +121,18 @@ namespace Valbeto.Registration
 		/// <summary>
 		/// Collection of values
 		/// </summary>
-		public ICollection<V1> Values
+		public ICollection<V> Values
 		{
 			get { return this.innerDictionary.Values; }
 		}
 		#endregion
 
-		#region -= ICollection<V1> Implemenation =-
+		#region -= ICollection<V> Implemenation =-
 
 		/// <summary>
 		/// Safe method for determining if this dictionary contains a specified key-value pair
 		/// </summary>
-		public bool Contains(KeyValuePair<K, V1> item)
+		public bool Contains(KeyValuePair<K, V> item)
 		{
 			return this.innerDictionary.Contains(item);
 		}
@@ -154,13 +154,13 @@ namespace Valbeto.Registration
 			get { return true; }
 		}
 
-		System.Collections.Generic.IEnumerator<System.Collections.Generic.KeyValuePair<K, V1>> System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<K, V1>>.GetEnumerator()
+		IEnumerator<KeyValuePair<K, V>> IEnumerable<KeyValuePair<K, V>>.GetEnumerator()
 		{
 			return this.innerDictionary.GetEnumerator();
 		}
 		#endregion
 
-		#region -= IEnumerator<V1> Implemenation =-
+		#region -= IEnumerator<V> Implemenation =-
 		/// <summary>
 		/// Iterating method for this class
 		/// </summary>
@@ -172,7 +172,7 @@ namespace Valbeto.Registration
 		#endregion
 
 		#region -= Class Parameters =-
-		internal IDictionary<K, V1> innerDictionary;
+		internal IDictionary<K, V> innerDictionary;
 		#endregion
 	}
 }
