@@ -1,7 +1,6 @@
 namespace Valbeto.Registration.Products
 {
 	using System;
-	using System.Runtime.Remoting;
 	using System.Web;
 
 	#region enums
